@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class login : MonoBehaviour
+{
+	public static int loginid;
+	public static int loginowner;
+}
