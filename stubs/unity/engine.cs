@@ -25,9 +25,17 @@ namespace UnityEngine
             return c;
         }
 
+        // As Unity does, an exception in a message is logged and the frame goes on.
         internal void call(string method)
         {
-            GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(this, null);
+            try
+            {
+                GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(this, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogError(e.InnerException);
+            }
         }
     }
 
@@ -38,10 +46,18 @@ namespace UnityEngine
         internal int yieldframe;
         internal bool done;
 
-        // Runs the routine up to its next yield.
+        // Runs the routine up to its next yield; an exception ends it and is logged.
         internal void step()
         {
-            done = !routine.MoveNext();
+            try
+            {
+                done = !routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                done = true;
+                Debug.LogError(e);
+            }
             yieldframe = Time.frameCount;
         }
     }
