@@ -113,7 +113,7 @@ public class statstests
         Assert.DoesNotContain("Julie Bernard: ", r);
 
         string[] files = { "contrat_Julie_Bernard.txt", "contrat_Marc_Petit.txt", "contrat_Léa_Roux.txt" };
-        Assert.True(System.Threading.SpinWait.SpinUntil(() => files.All(File.Exists), 10000));
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => files.All(f => File.Exists(f) && new FileInfo(f).Length > 0), 10000));
         string julie = File.ReadAllText(files[0]);
         Assert.Contains("comédien", julie);
         Assert.Contains("Mme Julie Bernard, de nationalité Française", julie);
