@@ -316,13 +316,13 @@ public class stats2 : MonoBehaviour
                     else
                         showids2 += ",";
                     showids2+= cloud.p_shows[i].id;
+                }
                     if(showidss.Count == 0)
                     {
                         results.text += "\nAucun résultat!";
                         inrefresh = false;
                         yield break;
                     }
-                }
                 showids2+=")";
             }
             

@@ -135,5 +135,6 @@ public class statstests
         Assert.StartsWith("3 spectacle(s)", r);
         Assert.DoesNotContain(" GS ", r);
         Assert.EndsWith("Aucun résultat!", report(1, "nothing of the kind"));
+        Assert.Equal("En cours...\nAucun résultat!", report(7, "nothing of the kind"));
     }
 }
