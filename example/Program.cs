@@ -44,7 +44,7 @@ static class Program
         switch (w[0])
         {
             case "show":
-                int.TryParse(arg, out scan.showdd.value);
+                scan.showdd.value = int.TryParse(arg, out int n) ? n : 0;
                 scan.selectedshowchange();
                 return;
             case "owner":

@@ -28,8 +28,15 @@ namespace UnityEngine.UI
             public OptionData(string text) { this.text = text; }
         }
 
-        public int value;
+        int selected;
         public List<OptionData> options = new List<OptionData>();
+
+        // as in Unity, the value stays within the options
+        public int value
+        {
+            get => selected;
+            set => selected = System.Math.Clamp(value, 0, System.Math.Max(options.Count - 1, 0));
+        }
         public Text captionText = new Text();
     }
 }
