@@ -10,7 +10,7 @@ static class Program
         if (args.Length > 0 && args[0] == "scan")
         {
             using host h = new host();
-            mainscan scan = h.buildscan();
+            h.buildscan();
             h.run(1800);
             show(h);
             string line;
