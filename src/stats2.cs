@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.SceneManagement;
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 
 public class stats2 : MonoBehaviour
@@ -341,6 +342,10 @@ public class stats2 : MonoBehaviour
                 inrefresh = false;
                 yield break;
             }
+            if (startdate == DateTime.MinValue) // date vide ou invalide : du jour de la première réservation
+                startcountdate = cloud.p_reserves.Count > 0 ? cloud.p_reserves.Min(r => r.date).Date : DateTime.Today;
+            if (enddate == DateTime.MaxValue) // jusqu'au jour de la dernière
+                enddate = cloud.p_reserves.Count > 0 ? cloud.p_reserves.Max(r => r.date).Date.AddDays(1) : DateTime.Today;
             enddateday = startcountdate + new TimeSpan(24, 0, 0);
             while (startcountdate<enddate)
             {
@@ -937,8 +942,8 @@ public class stats2 : MonoBehaviour
                 int pos = cloud.getroomposfromid((int)cloud.p_shows[showpos].room);
                 if (pos >= 0)
                     myt.LISTELIEUXREPRESENTATION += cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
-                myt.LISTELIEUXREPRESENTATION = "";
                 List<string> lieux = new List<string>();
+                lieux.Add(myt.LISTELIEUXREPRESENTATION);
 
                 for (int k = 0; k < (contrats[i].showids.Count) - 1; k++)
                 {
@@ -955,7 +960,7 @@ public class stats2 : MonoBehaviour
                     }
                 }
                 myt.LISTESEMAINESAVECHEURES = "";
-                DateTime startweek = cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[0])].dt;
+                DateTime startweek = cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[0])].dt.Date;
                 while (startweek.DayOfWeek != DayOfWeek.Monday)
                     startweek -= new TimeSpan(1, 0, 0, 0);
                 do
@@ -963,7 +968,7 @@ public class stats2 : MonoBehaviour
                     double totalheures = 0;
                     for (int k=0;k<contrats[i].showids.Count;k++)
                     {
-                        if (cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[k])].dt >= startweek && cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[k])].dt < (startweek+new TimeSpan(6,0,0,0)))
+                        if (cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[k])].dt >= startweek && cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[k])].dt < (startweek+new TimeSpan(7,0,0,0)))
                             totalheures += contrats[i].heurespershows[k];
                     }
                     if (totalheures > 0)
@@ -976,7 +981,7 @@ public class stats2 : MonoBehaviour
                 }while (startweek < cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[(contrats[i].showids.Count)-1])].dt);
                 for (int j=1;j<contrats[i].showids.Count;j++)
                 {
-                    pos = cloud.getroomposfromid((int)cloud.p_shows[showpos].room);
+                    pos = cloud.getroomposfromid((int)cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[j])].room);
                     if (pos >= 0)
                     {
                         string _lieux = cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
@@ -1154,7 +1159,7 @@ public class stats2 : MonoBehaviour
         double ttotalht = 0;
         for (int i = 0; i < arem.Count; i++)
         {
-            if (amontantp[i] <= 0) continue;
+            if (amontanttotalttc[i] <= 0) continue;
 
             totttc += amontanttotalttc[i];
             double ht = amontanttotalttc[i] / (1 + arem[i] / 100);

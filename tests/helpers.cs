@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using TicketingService;
 using Xunit;
 
 // The screens share static state (login ids, the engine's scene): one test at a time.
@@ -29,6 +32,18 @@ public static class helpers
         Console.SetOut(console);
         console.GetStringBuilder().Clear();
         return new host();
+    }
+
+    // The seed changed by sql, on a second service that the host's client is pointed at.
+    public static WebService reseed(host h, string sql)
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        WebService service = new WebService(port, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")) + sql);
+        h.cloud.url = "http://127.0.0.1:" + port + "/";
+        return service;
     }
 
     public static string output()

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using TicketingService;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -54,6 +55,14 @@ public class statstests
             Assert.EndsWith("Fait!", r);
         }
         Assert.Equal("En cours...\nAucun résultat!", report(0));
+
+        // tickets at a VAT rate of 0% count in the totals
+        using host h = helpers.start();
+        using WebService service = helpers.reseed(h, "UPDATE shows SET tva='0;20' WHERE id=5;");
+        h.buildstats();
+        string t = h.report(1, "tartuffe", "", week, nextweek);
+        Assert.Contains("Tva à 0.00% HT:87.00 TVA:0.00€ TTC:87.00€", t);
+        Assert.Contains("Totaux HT:90.33€ TTC:91.00€ TVA:0.67€", t);
     }
 
     [Fact]
@@ -100,6 +109,14 @@ public class statstests
         Assert.Equal("<color=black>" + DateTime.Today.AddDays(-6).ToString("D") + " Montant TTC=75, Nb places=3</color>", lines[2]);
         Assert.Equal("<color=blue>Total:  Montant TTC=642, Nb places=24</color>", lines[15]);
         Assert.EndsWith("Montant TTC=305, Nb places=12</color>", report(7, "cyrano"));
+
+        // empty dates: from the first reservation's day to the last one's
+        using host h = helpers.start();
+        h.buildstats();
+        lines = h.report(7, "", "", "", "").Split('\n');
+        Assert.StartsWith("<color=black>" + DateTime.Now.AddDays(-6).ToString("D") + " ", lines[1]);
+        Assert.StartsWith("<color=black>" + DateTime.Now.AddHours(-2).ToString("D") + " ", lines[^2]);
+        Assert.Equal("<color=blue>Total:  Montant TTC=642, Nb places=24</color>", lines[^1]);
     }
 
     [Fact]
@@ -121,6 +138,19 @@ public class statstests
         Assert.Contains("- Tartuffe  (n° d’objet :OBJ-2026-005)", julie);
         Assert.Contains("Durée du travail : 24 heures par mois", julie);
         Assert.Contains("technicien", File.ReadAllText(files[1]));
+        foreach (string f in files)
+            File.Delete(f);
+
+        // venues of every show, the first one's too; a Sunday's hours count in its week
+        using host h = helpers.start();
+        using WebService service = helpers.reseed(h, "UPDATE shows SET dt='2026-11-30 20:00:00' WHERE id=5; UPDATE shows SET dt='2026-12-06 21:00:00' WHERE id=1; UPDATE shows SET dt='2026-12-13 21:00:00' WHERE id=2; UPDATE shows SET dt='2027-01-10 20:00:00' WHERE id=4;");
+        h.buildstats();
+        h.report(9, "", "", "30/11/2026 00:00:00", "13/12/2026 23:59:59");
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => files.All(f => File.Exists(f) && new FileInfo(f).Length > 0), 10000));
+        julie = File.ReadAllText(files[0]);
+        Assert.Contains("Lieux de représentation : Petite salle 14 quai du Lac, 74000 Annecy\r\nGrande salle du Lac 12 quai du Lac, 74000 Annecy\n", julie);
+        Func<int, int, string> day = (m, d) => new DateTime(2026, m, d).ToLongDateString();
+        Assert.EndsWith("Semaine du " + day(11, 30) + " au " + day(12, 6) + " : 12 heures\r\nSemaine du " + day(12, 7) + " au " + day(12, 13) + " : 6 heures", julie.TrimEnd());
         foreach (string f in files)
             File.Delete(f);
     }
