@@ -22,13 +22,14 @@ public class host : IDisposable
     public dlgbox dlg;
     public stats2 stats;
 
-    public host()
+    // sql: run after the seed (the tests' changes to it)
+    public host(string sql = "")
     {
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
-        service = new WebService(port, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")));
+        service = new WebService(port, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")) + sql);
 
         cloud = new GameObject("cloud").AddComponent<pcloud>();
         cloud.url = "http://127.0.0.1:" + port + "/";

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using TicketingService;
 using Xunit;
 
 // The screens share static state (login ids, the engine's scene): one test at a time.
@@ -24,26 +21,14 @@ public static class helpers
         return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes("BT2" + resid + "." + rank), Encoding.UTF8.GetBytes(pcloud.aesiv)));
     }
 
-    // A host with a fresh scene; what the screens print from now on goes to output().
-    public static host start()
+    // A host with a fresh scene, its seed changed by sql; what the screens print from now on goes to output().
+    public static host start(string sql = "")
     {
         mainscan.pleaserefreshreserve = 0;
         UnityEngine.SceneManagement.SceneManager.loadedscene = -1;
         Console.SetOut(console);
         console.GetStringBuilder().Clear();
-        return new host();
-    }
-
-    // The seed changed by sql, on a second service that the host's client is pointed at.
-    public static WebService reseed(host h, string sql)
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        WebService service = new WebService(port, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")) + sql);
-        h.cloud.url = "http://127.0.0.1:" + port + "/";
-        return service;
+        return new host(sql);
     }
 
     public static string output()

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using TicketingService;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -57,8 +56,7 @@ public class statstests
         Assert.Equal("En cours...\nAucun résultat!", report(0));
 
         // tickets at a VAT rate of 0% count in the totals
-        using host h = helpers.start();
-        using WebService service = helpers.reseed(h, "UPDATE shows SET tva='0;20' WHERE id=5;");
+        using host h = helpers.start("UPDATE shows SET tva='0;20' WHERE id=5;");
         h.buildstats();
         string t = h.report(1, "tartuffe", "", week, nextweek);
         Assert.Contains("Tva à 0.00% HT:87.00 TVA:0.00€ TTC:87.00€", t);
@@ -142,8 +140,7 @@ public class statstests
             File.Delete(f);
 
         // venues of every show, the first one's too; a Sunday's hours count in its week
-        using host h = helpers.start();
-        using WebService service = helpers.reseed(h, "UPDATE shows SET dt='2026-11-30 20:00:00' WHERE id=5; UPDATE shows SET dt='2026-12-06 21:00:00' WHERE id=1; UPDATE shows SET dt='2026-12-13 21:00:00' WHERE id=2; UPDATE shows SET dt='2027-01-10 20:00:00' WHERE id=4;");
+        using host h = helpers.start("UPDATE shows SET dt='2026-11-30 20:00:00' WHERE id=5; UPDATE shows SET dt='2026-12-06 21:00:00' WHERE id=1; UPDATE shows SET dt='2026-12-13 21:00:00' WHERE id=2; UPDATE shows SET dt='2027-01-10 20:00:00' WHERE id=4;");
         h.buildstats();
         h.report(9, "", "", "30/11/2026 00:00:00", "13/12/2026 23:59:59");
         Assert.True(System.Threading.SpinWait.SpinUntil(() => files.All(f => File.Exists(f) && new FileInfo(f).Length > 0), 10000));
