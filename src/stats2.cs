@@ -981,7 +981,8 @@ public class stats2 : MonoBehaviour
                 }while (startweek < cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[(contrats[i].showids.Count)-1])].dt);
                 for (int j=1;j<contrats[i].showids.Count;j++)
                 {
-                    pos = cloud.getroomposfromid((int)cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[j])].room);
+                    showpos = cloud.getshowposfromid(contrats[i].showids[j]);
+                    pos = cloud.getroomposfromid((int)cloud.p_shows[showpos].room);
                     if (pos >= 0)
                     {
                         string _lieux = cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
@@ -991,7 +992,6 @@ public class stats2 : MonoBehaviour
                             myt.LISTELIEUXREPRESENTATION += "\r\n"+_lieux;
                         }
                     }
-                    showpos = cloud.getshowposfromid(contrats[i].showids[j]);
                     string _spectacles = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
                     if (!spectacles.Contains(_spectacles))
                     {
