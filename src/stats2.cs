@@ -8,7 +8,6 @@ using TMPro;
 using UnityEngine.SceneManagement;
 using System;
 using System.Linq;
-using System.Security.Cryptography;
 
 public class stats2 : MonoBehaviour
 {
@@ -179,7 +178,7 @@ public class stats2 : MonoBehaviour
             {
                 startdate = DateTime.Parse((startdatefilter.text), new System.Globalization.CultureInfo("fr-FR"));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -190,7 +189,7 @@ public class stats2 : MonoBehaviour
             {
                 enddate = DateTime.Parse((enddatefilter.text), new System.Globalization.CultureInfo("fr-FR"));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
