@@ -268,7 +268,7 @@ public class mainscan : MonoBehaviour
 					goto cr2;	
 				}
 
-				List<string> scannedtab=cloud.p_reserves[i].scanned.Split(';').ToList(); ;
+				List<string> scannedtab=cloud.p_reserves[i].scanned.Split(';').ToList();
 				while(scannedtab.Count<printedtab.Length)
 					scannedtab.Add("");
 				
@@ -382,7 +382,7 @@ public class mainscan : MonoBehaviour
 		}
 
 
-		List<string> tabk=cloud.p_reserves[j].scanned.Split(';').ToList(); ;
+		List<string> tabk=cloud.p_reserves[j].scanned.Split(';').ToList();
 		while(tabk.Count<jtab.Length)
 			tabk.Add("");
 		
@@ -471,7 +471,7 @@ public class mainscan : MonoBehaviour
 			printed=refidstrlittle.Length-1;
 			rang=(UInt32)printed;
 		}
-		resid=(UInt32)(UInt32)cloud.p_reserves[i].id;
+		resid=(UInt32)cloud.p_reserves[i].id;
 				
 		string[] printedtab=cloud.p_reserves[i].printed.Split(';');
 		if(printed>=printedtab.Length)
@@ -497,7 +497,7 @@ public class mainscan : MonoBehaviour
 			goto cr2;	
 		}
 
-		List<string> scannedtab=cloud.p_reserves[i].scanned.Split(';').ToList(); ;
+		List<string> scannedtab=cloud.p_reserves[i].scanned.Split(';').ToList();
 		while(scannedtab.Count<printedtab.Length)
 			scannedtab.Add("");
 		
@@ -569,7 +569,7 @@ public class mainscan : MonoBehaviour
 			if(typetab.Length>rang)
 			{
 				int rang2=-1;
-				if(int.TryParse(typetab[(int)rang],out rang2))
+				if(int.TryParse(typetab[rang],out rang2))
 				{
 					
 					string[] typetab2=cloud.p_shows[currentshowpos].prices.Split(';');
@@ -833,7 +833,7 @@ public class mainscan : MonoBehaviour
 		}
 
 
-		float pourc=sumtot==0?0:(float)sumscanned/(float)sumtot;
+		float pourc=sumtot==0?0:(float)sumscanned/sumtot;
 		pourc*=100;
 		stats.text=sumscanned.ToString()+"/"+sumtot.ToString()+" scannés ("+pourc.ToString("0.00")+"%)";
 		

@@ -308,7 +308,7 @@ public class stats2 : MonoBehaviour
                 for (int i = 0; i < cloud.p_shows.Count; i++)
                 {
                     if (showfilter.text.Length > 0 && cloud.p_shows[i].showname.IndexOf(showfilter.text, StringComparison.OrdinalIgnoreCase) < 0) continue;
-                    if (roomfilter.text.Length > 0 && cloud.p_rooms[cloud.getroomposfromid((int)cloud.p_shows[i].room)].shortname.IndexOf(roomfilter.text, StringComparison.OrdinalIgnoreCase) < 0) continue;
+                    if (roomfilter.text.Length > 0 && cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[i].room)].shortname.IndexOf(roomfilter.text, StringComparison.OrdinalIgnoreCase) < 0) continue;
                     showidss.Add(cloud.p_shows[i].id);
                     showposs.Add(cloud.getshowposfromid(cloud.p_shows[i].id));
                     if(showids2.Length==0)
@@ -411,7 +411,7 @@ public class stats2 : MonoBehaviour
             if (type.value == 14 && cloud.p_shows[i].status.IndexOf("cachet") >= 0) continue;
             if (!unlistedtype && (cloud.p_shows[i].dt < startdate || cloud.p_shows[i].dt > enddate)) continue;
             if (showfilter.text.Length>0 && cloud.p_shows[i].showname.IndexOf(showfilter.text,StringComparison.OrdinalIgnoreCase)<0)continue;
-            if (roomfilter.text.Length>0 && cloud.p_rooms[cloud.getroomposfromid((int)cloud.p_shows[i].room)].shortname.IndexOf(roomfilter.text,StringComparison.OrdinalIgnoreCase)<0)continue;
+            if (roomfilter.text.Length>0 && cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[i].room)].shortname.IndexOf(roomfilter.text,StringComparison.OrdinalIgnoreCase)<0)continue;
             if (SHOWIDSS.Contains(cloud.p_shows[i].id))continue;
             SHOWIDSS.Add(cloud.p_shows[i].id);
             showidss.Add(cloud.p_shows[i].id);
@@ -931,14 +931,14 @@ public class stats2 : MonoBehaviour
                 myt.LISTECACHETETMONTANT = "- " + contrats[i].totalcachets.ToString() + " cachets de " + cachetmontant.ToString() + " euros bruts,";
                 myt.TOTALCACHETETMONTANT = "- Soit un total de " + (contrats[i].totalcachets * cachetmontant).ToString() + " euros.";
                 myt.DATEDUJOUR = System.DateTime.Now.ToShortDateString();
-                int showpos = cloud.getshowposfromid((int)contrats[i].showids[0]);
+                int showpos = cloud.getshowposfromid(contrats[i].showids[0]);
                 DateTime mind = cloud.p_shows[showpos].dt;
                 DateTime maxd = cloud.p_shows[showpos].dt;
                 myt.LISTENOMSPECTACLESAVECNUMEROOBJETS = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
                 List<string> spectacles = new List<string>();
                 spectacles.Add(myt.LISTENOMSPECTACLESAVECNUMEROOBJETS);
                 myt.LISTELIEUXREPRESENTATION = "";
-                int pos = cloud.getroomposfromid((int)cloud.p_shows[showpos].room);
+                int pos = cloud.getroomposfromid(cloud.p_shows[showpos].room);
                 if (pos >= 0)
                     myt.LISTELIEUXREPRESENTATION += cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
                 List<string> lieux = new List<string>();
@@ -981,7 +981,7 @@ public class stats2 : MonoBehaviour
                 for (int j=1;j<contrats[i].showids.Count;j++)
                 {
                     showpos = cloud.getshowposfromid(contrats[i].showids[j]);
-                    pos = cloud.getroomposfromid((int)cloud.p_shows[showpos].room);
+                    pos = cloud.getroomposfromid(cloud.p_shows[showpos].room);
                     if (pos >= 0)
                     {
                         string _lieux = cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
@@ -1230,7 +1230,7 @@ public class stats2 : MonoBehaviour
     
     string fullshowname(int pos)
     {
-        return cloud.p_shows[pos].showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid((int)cloud.p_shows[pos].room)]) + " " + cloud.p_shows[pos].dt.ToString(new System.Globalization.CultureInfo("fr-FR"));
+        return cloud.p_shows[pos].showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[pos].room)]) + " " + cloud.p_shows[pos].dt.ToString(new System.Globalization.CultureInfo("fr-FR"));
     }
 
     string getroominfos(pcloud.p_room R)
