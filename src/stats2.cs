@@ -281,10 +281,9 @@ public class stats2 : MonoBehaviour
             inrefresh = false;
             yield break;
         }
-        List<int> showids = new List<int>();
-        string showids2 = "";
+        string showidsclause = "";
         List<int> showposs = new List<int>();
-        List<int> showidss = new List<int>();
+        List<int> showids = new List<int>();
         double bigtotalafacturer = 0;
         double bigtotalht = 0;
         double bigtotalttc = 0;
@@ -302,28 +301,28 @@ public class stats2 : MonoBehaviour
         {
             DateTime startcountdate = new DateTime(startdate.Year, startdate.Month, startdate.Day, 0, 0, 0);
             DateTime enddateday = new DateTime(enddate.Year, enddate.Month, enddate.Day, 23, 59, 59);
-            showids2 = "";
+            showidsclause = "";
             if(showfilter.text.Length > 0 || roomfilter.text.Length > 0)
             {
                 for (int i = 0; i < cloud.p_shows.Count; i++)
                 {
                     if (showfilter.text.Length > 0 && cloud.p_shows[i].showname.IndexOf(showfilter.text, StringComparison.OrdinalIgnoreCase) < 0) continue;
                     if (roomfilter.text.Length > 0 && cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[i].room)].shortname.IndexOf(roomfilter.text, StringComparison.OrdinalIgnoreCase) < 0) continue;
-                    showidss.Add(cloud.p_shows[i].id);
+                    showids.Add(cloud.p_shows[i].id);
                     showposs.Add(cloud.getshowposfromid(cloud.p_shows[i].id));
-                    if(showids2.Length==0)
-                        showids2 = "showid IN (";
+                    if(showidsclause.Length==0)
+                        showidsclause = "showid IN (";
                     else
-                        showids2 += ",";
-                    showids2+= cloud.p_shows[i].id;
+                        showidsclause += ",";
+                    showidsclause+= cloud.p_shows[i].id;
                 }
-                    if(showidss.Count == 0)
+                    if(showids.Count == 0)
                     {
                         results.text += "\nAucun résultat!";
                         inrefresh = false;
                         yield break;
                     }
-                showids2+=")";
+                showidsclause+=")";
             }
             
             cloud.p_reserves = new List<pcloud.p_reserve>();
@@ -331,8 +330,8 @@ public class stats2 : MonoBehaviour
             cloud.OnError += ongrerr;
             getresok = 0;
             string where = "date>=" + "'" + startcountdate.Year + "-" + startcountdate.Month + "-" + startcountdate.Day + " " + startcountdate.Hour + ":" + startcountdate.Minute + ":" + startcountdate.Second + "'" + " AND date<=" + "'" + enddateday.Year + "-" + enddateday.Month + "-" + enddateday.Day + " " + enddateday.Hour + ":" + enddateday.Minute + ":" + enddateday.Second + "'";
-            if (showids2.Length > 0)
-                where += " AND " + showids2;
+            if (showidsclause.Length > 0)
+                where += " AND " + showidsclause;
             yield return new WaitUntil(() => cloud.getreserves2(where, login.loginowner,true) >= 0);
             yield return new WaitUntil(() => getresok != 0);
             if (getresok < 0)
@@ -399,7 +398,6 @@ public class stats2 : MonoBehaviour
         
 
         List<contrat> contrats = new List<contrat>();
-        List<int> SHOWIDSS = new List<int>();
         //reserves
         cloud.p_reserves = new List<pcloud.p_reserve>();
         uint maxshowperrequest = 20;
@@ -412,22 +410,21 @@ public class stats2 : MonoBehaviour
             if (!unlistedtype && (cloud.p_shows[i].dt < startdate || cloud.p_shows[i].dt > enddate)) continue;
             if (showfilter.text.Length>0 && cloud.p_shows[i].showname.IndexOf(showfilter.text,StringComparison.OrdinalIgnoreCase)<0)continue;
             if (roomfilter.text.Length>0 && cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[i].room)].shortname.IndexOf(roomfilter.text,StringComparison.OrdinalIgnoreCase)<0)continue;
-            if (SHOWIDSS.Contains(cloud.p_shows[i].id))continue;
-            SHOWIDSS.Add(cloud.p_shows[i].id);
-            showidss.Add(cloud.p_shows[i].id);
+            if (showids.Contains(cloud.p_shows[i].id))continue;
+            showids.Add(cloud.p_shows[i].id);
             showposs.Add(cloud.getshowposfromid(cloud.p_shows[i].id));
-            if(showids2.Length==0)
-                showids2 = "showid IN (";
+            if(showidsclause.Length==0)
+                showidsclause = "showid IN (";
             else
-                showids2 += ",";
-            showids2+= cloud.p_shows[i].id;
+                showidsclause += ",";
+            showidsclause+= cloud.p_shows[i].id;
             if(++nbrequest>= maxshowperrequest)
             {
-                showids2+=")";
+                showidsclause+=")";
                 cloud.OnSuccess += ongrok;
                 cloud.OnError += ongrerr;
                 getresok = 0;
-                yield return new WaitUntil(() => cloud.getreserves2(showids2,login.loginowner,true) >= 0);
+                yield return new WaitUntil(() => cloud.getreserves2(showidsclause,login.loginowner,true) >= 0);
                 yield return new WaitUntil(() => getresok != 0);
                 if (getresok < 0)
                 {
@@ -435,24 +432,24 @@ public class stats2 : MonoBehaviour
                     break;
                 }
                 nbrequest=0;
-                showids2 = "";
+                showidsclause = "";
             }
         }
-        if (type.value == 0 || showidss.Count == 0)
+        if (type.value == 0 || showids.Count == 0)
         {
             results.text += "\nAucun résultat!";
             inrefresh = false;
             yield break;
         }
-        if(showids2.Length > 0)
+        if(showidsclause.Length > 0)
         {
-            showids2+=")";
+            showidsclause+=")";
             cloud.OnSuccess += ongrok;
             cloud.OnError += ongrerr;
             getresok = 0;
-            yield return new WaitUntil(() => cloud.getreserves2(showids2,login.loginowner,true) >= 0);
+            yield return new WaitUntil(() => cloud.getreserves2(showidsclause,login.loginowner,true) >= 0);
             yield return new WaitUntil(() => getresok != 0);
-        } else if(showids2.Length > 0)
+        } else if(showidsclause.Length > 0)
         {
             getresok = 1;
         }
