@@ -158,7 +158,7 @@ public class stats2 : MonoBehaviour
         gettok = -1;
     }
 
-    string paded(string s, int length)
+    string padded(string s, int length)
     {
         if (s.Length > length)
             return s.Substring(0, length);
@@ -534,14 +534,14 @@ public class stats2 : MonoBehaviour
                                 }
                                 if (type.value == 8 || type.value == 9)
                                 {
-                                    results.text += "\n" + paded(cloud.p_shows[showpos].showname, 30);
-                                    results.text += " " + paded(cloud.p_shows[showpos].internalid, 20);
+                                    results.text += "\n" + padded(cloud.p_shows[showpos].showname, 30);
+                                    results.text += " " + padded(cloud.p_shows[showpos].internalid, 20);
                                     string roomname = "";
                                     int pos2 = cloud.getroomposfromid(cloud.p_shows[showpos].room);
                                     if (pos2 >= 0)
                                         roomname = cloud.p_rooms[pos2].name;
-                                    results.text += " " + paded(roomname, 20);
-                                    results.text += " " + paded(cloud.p_shows[showpos].dt.ToString(new System.Globalization.CultureInfo("FR-fr")), 30);
+                                    results.text += " " + padded(roomname, 20);
+                                    results.text += " " + padded(cloud.p_shows[showpos].dt.ToString(new System.Globalization.CultureInfo("FR-fr")), 30);
                                     pos = cloud.getuserposfromid(id);
                                     double heures = 0;
                                     double montantcachet = 0;
@@ -629,20 +629,20 @@ public class stats2 : MonoBehaviour
                                         }
                                         if (contrattype == 2 || contrattype == 6 || contrattype == 7)
                                         {
-                                            results.text += " " + paded(heures == 0 ? "" : heures.ToString("0.00 H"), 7);
+                                            results.text += " " + padded(heures == 0 ? "" : heures.ToString("0.00 H"), 7);
                                             totheurespershow += heures;
                                             totcachets += montantcachet;                                        
                                         }
                                         else
                                         {
                                             if (contrattype == 0)
-                                                results.text += " " + paded("%", 7);
+                                                results.text += " " + padded("%", 7);
                                             else
                                             if (contrattype == 1)
-                                                results.text += " " + paded("forfait", 7);
+                                                results.text += " " + padded("forfait", 7);
                                             else
                                                 if (contrattype == 5 || contrattype == 6 || contrattype == 7)
-                                                    results.text += " " + paded("% d100%", 7);
+                                                    results.text += " " + padded("% d100%", 7);
                                         }
                                     }
                                 }
@@ -682,9 +682,9 @@ public class stats2 : MonoBehaviour
                         List<int> reserveposs = new List<int>();
                         List<uint> totalnbs = new List<uint>();
                         List<double> totalamounts = new List<double>();
-                        string shows = reservelist.getcapacity(cloud, cloud.p_shows[showposs[i]].id);
-                        string[] catandcaps = shows.Split(';');
-                        if (shows.Length > 0)
+                        string capacity = reservelist.getcapacity(cloud, cloud.p_shows[showposs[i]].id);
+                        string[] catandcaps = capacity.Split(';');
+                        if (capacity.Length > 0)
                         {
                             for (int j = 0; j < catandcaps.Length; j++)
                             {
@@ -797,9 +797,9 @@ public class stats2 : MonoBehaviour
                     List<int> reserveposs = new List<int>();
                     List<uint> totalnbs = new List<uint>();
                     List<double> totalamounts = new List<double>();
-                    string shows = reservelist.getcapacity(cloud, cloud.p_shows[showposs[i]].id);
-                    string[] catandcaps = shows.Split(';');
-                    if (shows.Length > 0)
+                    string capacity = reservelist.getcapacity(cloud, cloud.p_shows[showposs[i]].id);
+                    string[] catandcaps = capacity.Split(';');
+                    if (capacity.Length > 0)
                     {
                         for (int j = 0; j < catandcaps.Length; j++)
                         {
@@ -1103,34 +1103,34 @@ public class stats2 : MonoBehaviour
         }
         if(nortf==false)
             totstr += "<color=#008000ff>";
-        List<double> arem = new List<double>();
-        List<double> amontantp = new List<double>();
+        List<double> ttvas = new List<double>();
+        List<double> amontanttva = new List<double>();
         List<double> amontanttotalttc = new List<double>();
         for (int p=0;p<ticketlabels.Count;p++)
         {
-            if (!arem.Contains(tickettaxes[p]))
+            if (!ttvas.Contains(tickettaxes[p]))
             {
-                arem.Add(tickettaxes[p]);
+                ttvas.Add(tickettaxes[p]);
                 amontanttotalttc.Add(0);
-                amontantp.Add(0);
+                amontanttva.Add(0);
             }
         }
         for (int p = 0; p < ticketlabels.Count; p++)
         {
             if (ticketsold[p] == 0) continue;
             totstr += "\n" + ticketsold[p] + " Ticket(s) " + ticketlabels[p] + " " + ticketprices[p] + "€ Tva " + tickettaxes[p] + "%";
-            for(int p0=0;p0<arem.Count;p0++)
+            for(int p0=0;p0<ttvas.Count;p0++)
             {
-                if(arem[p0]==tickettaxes[p])
+                if(ttvas[p0]==tickettaxes[p])
                 {
                     amontanttotalttc[p0]+=ticketprices[p]*ticketsold[p];
                 }
             }
         }
-        for(int p0=0;p0<arem.Count;p0++)
+        for(int p0=0;p0<ttvas.Count;p0++)
         {
-            double ht = amontanttotalttc[p0] / (1 + arem[p0] / 100);
-            amontantp[p0] = amontanttotalttc[p0] - ht;
+            double ht = amontanttotalttc[p0] / (1 + ttvas[p0] / 100);
+            amontanttva[p0] = amontanttotalttc[p0] - ht;
         }
 
         if(nortf==false)
@@ -1152,31 +1152,31 @@ public class stats2 : MonoBehaviour
             totstr += "<color=#808000ff>";
         double totttc = 0;
         double tothtl = 0;
-        double ttotalht = 0;
-        for (int i = 0; i < arem.Count; i++)
+        double tottva = 0;
+        for (int i = 0; i < ttvas.Count; i++)
         {
             if (amontanttotalttc[i] <= 0) continue;
 
             totttc += amontanttotalttc[i];
-            double ht = amontanttotalttc[i] / (1 + arem[i] / 100);
+            double ht = amontanttotalttc[i] / (1 + ttvas[i] / 100);
             tothtl += ht;
-            ttotalht += amontantp[i];
-            totstr += "\nTva à " + arem[i].ToString("0.00") + "% HT:" + ht.ToString("0.00") + " TVA:" + amontantp[i].ToString("0.00") + "€ TTC:" + amontanttotalttc[i].ToString("0.00") + "€";
+            tottva += amontanttva[i];
+            totstr += "\nTva à " + ttvas[i].ToString("0.00") + "% HT:" + ht.ToString("0.00") + " TVA:" + amontanttva[i].ToString("0.00") + "€ TTC:" + amontanttotalttc[i].ToString("0.00") + "€";
             int x4 = 0;
             for (; x4 < _ttva.Count; x4++)
-                if (_ttva[x4] == arem[i]) break;
+                if (_ttva[x4] == ttvas[i]) break;
             if (x4 == _ttva.Count)
             {
                 _ttva.Add(0);
                 tva.Add(0);
             }
-            _ttva[x4] = arem[i];
-            tva[x4] += amontantp[i];
+            _ttva[x4] = ttvas[i];
+            tva[x4] += amontanttva[i];
         }
         if(nortf==false)
             totstr += "</color>";
         double tothtc = tothtl;
-        totstr += "\nTotaux HT:"+tothtl.ToString("0.00")+"€ TTC:"+totttc.ToString("0.00")+"€ TVA:"+ttotalht.ToString("0.00")+"€";
+        totstr += "\nTotaux HT:"+tothtl.ToString("0.00")+"€ TTC:"+totttc.ToString("0.00")+"€ TVA:"+tottva.ToString("0.00")+"€";
         double droitdauteur = 0;
         double montantastpcnv = 0;
         afacturerpartage50 = 0;
@@ -1219,7 +1219,7 @@ public class stats2 : MonoBehaviour
         totalht = tothtl;
         totstr += "\n";
         totalttc = totttc;
-        totaltva = ttotalht;
+        totaltva = tottva;
         retmontantdroitdauteur = droitdauteur;
         retmontantastpcnv = montantastpcnv;
         return totstr;
@@ -1230,9 +1230,9 @@ public class stats2 : MonoBehaviour
         return cloud.p_shows[pos].showname + " " + getroominfos(cloud.p_rooms[cloud.getroomposfromid(cloud.p_shows[pos].room)]) + " " + cloud.p_shows[pos].dt.ToString(new System.Globalization.CultureInfo("fr-FR"));
     }
 
-    string getroominfos(pcloud.p_room R)
+    string getroominfos(pcloud.p_room room)
     {
-        return R.shortname;
+        return room.shortname;
     }
     // Update is called once per frame
     void Update()
