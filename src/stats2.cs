@@ -922,24 +922,24 @@ public class stats2 : MonoBehaviour
         {
             for (int i = 0; i < contrats.Count; i++)
             {
-                topdf myt = new topdf();
+                topdf contratpdf = new topdf();
                 double cachetmontant = 118;
-                myt.type = contrats[i].type;
-                myt.LISTECACHETETMONTANT = "- " + contrats[i].totalcachets.ToString() + " cachets de " + cachetmontant.ToString() + " euros bruts,";
-                myt.TOTALCACHETETMONTANT = "- Soit un total de " + (contrats[i].totalcachets * cachetmontant).ToString() + " euros.";
-                myt.DATEDUJOUR = System.DateTime.Now.ToShortDateString();
+                contratpdf.type = contrats[i].type;
+                contratpdf.LISTECACHETETMONTANT = "- " + contrats[i].totalcachets.ToString() + " cachets de " + cachetmontant.ToString() + " euros bruts,";
+                contratpdf.TOTALCACHETETMONTANT = "- Soit un total de " + (contrats[i].totalcachets * cachetmontant).ToString() + " euros.";
+                contratpdf.DATEDUJOUR = System.DateTime.Now.ToShortDateString();
                 int showpos = cloud.getshowposfromid(contrats[i].showids[0]);
                 DateTime mind = cloud.p_shows[showpos].dt;
                 DateTime maxd = cloud.p_shows[showpos].dt;
-                myt.LISTENOMSPECTACLESAVECNUMEROOBJETS = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
+                contratpdf.LISTENOMSPECTACLESAVECNUMEROOBJETS = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
                 List<string> spectacles = new List<string>();
-                spectacles.Add(myt.LISTENOMSPECTACLESAVECNUMEROOBJETS);
-                myt.LISTELIEUXREPRESENTATION = "";
+                spectacles.Add(contratpdf.LISTENOMSPECTACLESAVECNUMEROOBJETS);
+                contratpdf.LISTELIEUXREPRESENTATION = "";
                 int pos = cloud.getroomposfromid(cloud.p_shows[showpos].room);
                 if (pos >= 0)
-                    myt.LISTELIEUXREPRESENTATION += cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
+                    contratpdf.LISTELIEUXREPRESENTATION += cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
                 List<string> lieux = new List<string>();
-                lieux.Add(myt.LISTELIEUXREPRESENTATION);
+                lieux.Add(contratpdf.LISTELIEUXREPRESENTATION);
 
                 for (int k = 0; k < (contrats[i].showids.Count) - 1; k++)
                 {
@@ -955,7 +955,7 @@ public class stats2 : MonoBehaviour
                         contrats[i].heurespershows[k + 1] = temp2;
                     }
                 }
-                myt.LISTESEMAINESAVECHEURES = "";
+                contratpdf.LISTESEMAINESAVECHEURES = "";
                 DateTime startweek = cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[0])].dt.Date;
                 while (startweek.DayOfWeek != DayOfWeek.Monday)
                     startweek -= new TimeSpan(1, 0, 0, 0);
@@ -969,9 +969,9 @@ public class stats2 : MonoBehaviour
                     }
                     if (totalheures > 0)
                     {
-                        if (myt.LISTESEMAINESAVECHEURES.Length > 0)
-                            myt.LISTESEMAINESAVECHEURES += "\r\n";
-                        myt.LISTESEMAINESAVECHEURES += "Semaine du " + startweek.ToLongDateString() + " au " + (startweek + new TimeSpan(6, 0, 0, 0)).ToLongDateString() + " : " + (totalheures.ToString()) + " heures";
+                        if (contratpdf.LISTESEMAINESAVECHEURES.Length > 0)
+                            contratpdf.LISTESEMAINESAVECHEURES += "\r\n";
+                        contratpdf.LISTESEMAINESAVECHEURES += "Semaine du " + startweek.ToLongDateString() + " au " + (startweek + new TimeSpan(6, 0, 0, 0)).ToLongDateString() + " : " + (totalheures.ToString()) + " heures";
                     }
                     startweek += new TimeSpan(7, 0, 0, 0);
                 }while (startweek < cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[(contrats[i].showids.Count)-1])].dt);
@@ -985,22 +985,22 @@ public class stats2 : MonoBehaviour
                         if (!lieux.Contains(_lieux))
                         {
                             lieux.Add(_lieux);
-                            myt.LISTELIEUXREPRESENTATION += "\r\n"+_lieux;
+                            contratpdf.LISTELIEUXREPRESENTATION += "\r\n"+_lieux;
                         }
                     }
                     string _spectacles = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
                     if (!spectacles.Contains(_spectacles))
                     {
                         spectacles.Add(_spectacles);
-                        myt.LISTENOMSPECTACLESAVECNUMEROOBJETS += "\r\n" + _spectacles;
+                        contratpdf.LISTENOMSPECTACLESAVECNUMEROOBJETS += "\r\n" + _spectacles;
                     }
                     if (mind > cloud.p_shows[showpos].dt) mind = cloud.p_shows[showpos].dt;
                     if (maxd < cloud.p_shows[showpos].dt) maxd = cloud.p_shows[showpos].dt;
                 }
-                myt.DATEENGAGEMENT = mind.ToShortDateString();
-                myt.DATEFINCONTRAT = maxd.ToShortDateString();
-                myt.DATEDEBUTCONTRAT = myt.DATEENGAGEMENT;
-                myt.TOTALHEURESPARMOIS = contrats[i].totalheures.ToString() + " heures par mois";
+                contratpdf.DATEENGAGEMENT = mind.ToShortDateString();
+                contratpdf.DATEFINCONTRAT = maxd.ToShortDateString();
+                contratpdf.DATEDEBUTCONTRAT = contratpdf.DATEENGAGEMENT;
+                contratpdf.TOTALHEURESPARMOIS = contrats[i].totalheures.ToString() + " heures par mois";
                 int userpos = cloud.getuserposfromid(contrats[i].peopleid);
                 if(cloud.p_users[userpos].titre.Length==0) results.text += "\n<color=red>"+cloud.p_users[userpos].firstname+" "+ cloud.p_users[userpos].lastname + ": Titre non documenté</color>";
                 if(cloud.p_users[userpos].nationalite.Length==0) results.text += "\n<color=red>" + cloud.p_users[userpos].firstname + " " + cloud.p_users[userpos].lastname + ": Nationalité non documentée</color>";
@@ -1011,23 +1011,23 @@ public class stats2 : MonoBehaviour
                 if(cloud.p_users[userpos].postaladd.Length==0) results.text += "\n<color=red>" + cloud.p_users[userpos].firstname + " " + cloud.p_users[userpos].lastname + ": Adresse postale non documentée</color>";
 
                 string js = JsonUtility.ToJson(cloud.p_users[userpos]);
-                string path = System.IO.Path.GetTempFileName();
-                StreamWriter sw1 = new StreamWriter(path, true);
+                string peoplefile = System.IO.Path.GetTempFileName();
+                StreamWriter sw1 = new StreamWriter(peoplefile, true);
                 sw1.WriteLine(js);
                 sw1.Close();
-                string js1 = JsonUtility.ToJson(myt);
-                string path1 = System.IO.Path.GetTempFileName();
-                StreamWriter sw2 = new StreamWriter(path1, true);
+                string js1 = JsonUtility.ToJson(contratpdf);
+                string contratfile = System.IO.Path.GetTempFileName();
+                StreamWriter sw2 = new StreamWriter(contratfile, true);
                 sw2.WriteLine(js1);
                 sw2.Close();
 
                 string exe = Application.streamingAssetsPath + "\\Release\\net8.0\\pdf.exe";
-                string path2 = "";
-                if (myt.type == 0)
-                    path2 = Application.streamingAssetsPath + "\\Release\\net8.0\\contratcomedien.txt";
+                string template = "";
+                if (contratpdf.type == 0)
+                    template = Application.streamingAssetsPath + "\\Release\\net8.0\\contratcomedien.txt";
                 else
-                    path2 = Application.streamingAssetsPath + "\\Release\\net8.0\\contratregisseur.txt";
-                string args = "\""+path+"\" \""+path2+"\" \""+path1 +"\"";
+                    template = Application.streamingAssetsPath + "\\Release\\net8.0\\contratregisseur.txt";
+                string args = "\""+peoplefile+"\" \""+template+"\" \""+contratfile +"\"";
                 System.Diagnostics.Process.Start(exe,args);
             }
         }
