@@ -353,8 +353,8 @@ public class mainscan : MonoBehaviour
 			goto cr2;
 		}	
 						
-		string[] jtab=cloud.p_reserves[j].printed.Split(';');
-		if(rang>=jtab.Length)
+		string[] ptab=cloud.p_reserves[j].printed.Split(';');
+		if(rang>=ptab.Length)
 		{
 			ohno.Play();
 			errbox("Numéro d'indice invalide pour cette réservation");
@@ -364,12 +364,12 @@ public class mainscan : MonoBehaviour
 
 		//on fait le scan chez moi puis on envoi au serveur
 
-		string[] kr=cloud.p_reserves[j].refunded.Split(';');
+		string[] rtab=cloud.p_reserves[j].refunded.Split(';');
 
 		bool refunded2=false;
-		if(kr.Length>rang)
+		if(rtab.Length>rang)
 		{
-			if(kr[rang]=="1")
+			if(rtab[rang]=="1")
 				refunded2=true;
 		}
 
@@ -382,13 +382,13 @@ public class mainscan : MonoBehaviour
 		}
 
 
-		List<string> tabk=cloud.p_reserves[j].scanned.Split(';').ToList();
-		while(tabk.Count<jtab.Length)
-			tabk.Add("");
+		List<string> stab=cloud.p_reserves[j].scanned.Split(';').ToList();
+		while(stab.Count<ptab.Length)
+			stab.Add("");
 		
-		if(tabk[(int)rang].Length!=0)
+		if(stab[(int)rang].Length!=0)
 		{
-			string[] scannedtab2=tabk[(int)rang].Split('$');
+			string[] scannedtab2=stab[(int)rang].Split('$');
 			int loginid=-1;
 			int.TryParse(scannedtab2[0],out loginid);
 			int userpos=cloud.getuserposfromid(loginid);
@@ -404,11 +404,11 @@ public class mainscan : MonoBehaviour
 
 			goto cr2;
 		}
-		tabk[(int)rang]=(login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr")));
+		stab[(int)rang]=(login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr")));
 
 		cloud.OnError5+=onscanerr;
 		cloud.OnSuccess5+=onscanok;
-		if(cloud.scanned(login.loginid,(int)resid,string.Join(';',tabk),currentshowid,login.loginowner)<0)
+		if(cloud.scanned(login.loginid,(int)resid,string.Join(';',stab),currentshowid,login.loginowner)<0)
 		{
 			errbox("Erreur dans cloud.scanned");
 			ohno.Play();
@@ -444,14 +444,14 @@ public class mainscan : MonoBehaviour
 
 		int i;
 
-		string refidstr2="cb="+code;
+		string cbstr="cb="+code;
 	
-		int refidbooleen=-1;
+		int cbpos=-1;
 
 		for(i=0;i<cloud.p_reserves.Count;i++)
 		{
-			refidbooleen=cloud.p_reserves[i].origin.IndexOf(refidstr2);
-			if(refidbooleen>=0)
+			cbpos=cloud.p_reserves[i].origin.IndexOf(cbstr);
+			if(cbpos>=0)
 				break;
 		}
 		if(i==cloud.p_reserves.Count)
@@ -464,11 +464,11 @@ public class mainscan : MonoBehaviour
 		int printed=0;
 
 		rang=0;
-		string[] refidstrlittle=cloud.p_reserves[i].origin.Substring(0,refidbooleen).Split("cb=");
+		string[] cbsbefore=cloud.p_reserves[i].origin.Substring(0,cbpos).Split("cb=");
 
-		if(refidstrlittle.Length>1)
+		if(cbsbefore.Length>1)
 		{
-			printed=refidstrlittle.Length-1;
+			printed=cbsbefore.Length-1;
 			rang=(UInt32)printed;
 		}
 		resid=(UInt32)cloud.p_reserves[i].id;
@@ -558,29 +558,29 @@ public class mainscan : MonoBehaviour
     	cloud.OnError5-=onscanerr;
 		cloud.OnSuccess5-=onscanok;
 
-		int spectacle=cloud.getreserveposfromid((int)resid);
-		if(spectacle>=0)
+		int reservepos=cloud.getreserveposfromid((int)resid);
+		if(reservepos>=0)
 		{
 			lastscanokdetail.text=DateTime.Now.ToLongTimeString();
-			lastscanokdetail.text+=" "+cloud.p_reserves[spectacle].firstname+" "+cloud.p_reserves[spectacle].lastname+" ";
+			lastscanokdetail.text+=" "+cloud.p_reserves[reservepos].firstname+" "+cloud.p_reserves[reservepos].lastname+" ";
 
 				
-			string[] typetab=cloud.p_reserves[spectacle].types.Split(';');
+			string[] typetab=cloud.p_reserves[reservepos].types.Split(';');
 			if(typetab.Length>rang)
 			{
-				int rang2=-1;
-				if(int.TryParse(typetab[rang],out rang2))
+				int pricepos=-1;
+				if(int.TryParse(typetab[rang],out pricepos))
 				{
 					
-					string[] typetab2=cloud.p_shows[currentshowpos].prices.Split(';');
-					if(typetab2.Length>rang2)
+					string[] pricetab=cloud.p_shows[currentshowpos].prices.Split(';');
+					if(pricetab.Length>pricepos)
 					{
 
-						string[] types3=typetab2[rang2].Split(':');
-						if(types3.Length>=6)
+						string[] price=pricetab[pricepos].Split(':');
+						if(price.Length>=6)
 						{
-							lastscanokdetail.text+=types3[0]+" "+types3[1]+"€";
-							if(types3[0].IndexOf("enfant",StringComparison.OrdinalIgnoreCase)>=0)
+							lastscanokdetail.text+=price[0]+" "+price[1]+"€";
+							if(price[0].IndexOf("enfant",StringComparison.OrdinalIgnoreCase)>=0)
 								playsaudioenfant=true;
 						}
 
@@ -913,25 +913,25 @@ public class mainscan : MonoBehaviour
 		{   
 			for (int i = 0; i < showdd.options.Count - 1; i++)
 			{
-				Dropdown.OptionData foo = showdd.options[i];
-				Dropdown.OptionData bar = showdd.options[i+1];
-				string[] subsfoo=foo.text.Split(' ');
-				string[] subsbar=bar.text.Split(' ');
+				Dropdown.OptionData cur = showdd.options[i];
+				Dropdown.OptionData next = showdd.options[i+1];
+				string[] subscur=cur.text.Split(' ');
+				string[] subsnext=next.text.Split(' ');
 				
-				if(subsfoo.Length>=2 && subsbar.Length>=2)
+				if(subscur.Length>=2 && subsnext.Length>=2)
 				{
-				DateTime dtfoo=System.DateTime.ParseExact(subsfoo[0]+" "+subsfoo[1], 
+				DateTime dtcur=System.DateTime.ParseExact(subscur[0]+" "+subscur[1], 
 				"dd/MM/yyyy HH:mm:ss", 
 				System.Globalization.CultureInfo.InvariantCulture);
 				
-				DateTime dtbar=System.DateTime.ParseExact(subsbar[0]+" "+subsbar[1], 
+				DateTime dtnext=System.DateTime.ParseExact(subsnext[0]+" "+subsnext[1], 
 				"dd/MM/yyyy HH:mm:ss", 
 				System.Globalization.CultureInfo.InvariantCulture);
 				
-				if (dtfoo>dtbar)
+				if (dtcur>dtnext)
 				{
-					showdd.options[i].text = bar.text; 
-					showdd.options[i + 1].text = foo.text;//I have won a swap. 
+					showdd.options[i].text = next.text; 
+					showdd.options[i + 1].text = cur.text;//I have won a swap. 
 				
 					int tmpi;
 					tmpi=ddindexs[i];
