@@ -688,7 +688,6 @@ public class mainscan : MonoBehaviour
 							}
 							
 							if(dirty!=l && 
-								 pcloud.DecryptString(l,ref outmsg) && 
 								 pcloud.DecryptString(l,ref outmsg))
 								coderead(l);
 						}
