@@ -28,7 +28,7 @@ public class mainscan : MonoBehaviour
 	private int pleaseplaytime;
 
 	private bool pleasesettorch;
-	private int pleasesettorchetime;
+	private int pleasesettorchtime;
 	private bool settorchstat;
 
 	public AudioSource yes;
@@ -547,7 +547,7 @@ public class mainscan : MonoBehaviour
 		cloud.OnSuccess5-=onscanok;
 		ohno.Play();
 		settorchstat=lasttorchstat;
-		pleasesettorchetime=System.Environment.TickCount+500;
+		pleasesettorchtime=System.Environment.TickCount+500;
 		pleasesettorch=true;
 		errbox("Erreur dans onscanerr: "+s);
 	}
@@ -596,7 +596,7 @@ public class mainscan : MonoBehaviour
 		else
 			yes.Play();
 		settorchstat=lasttorchstat;
-		pleasesettorchetime=System.Environment.TickCount+500;
+		pleasesettorchtime=System.Environment.TickCount+500;
 		pleasesettorch=true;
 	}
 
@@ -706,7 +706,7 @@ public class mainscan : MonoBehaviour
 		
 	cr1:
 
-		if(pleasesettorch && pleasesettorchetime<System.Environment.TickCount)
+		if(pleasesettorch && pleasesettorchtime<System.Environment.TickCount)
 		{
 			pleasesettorch=false;
 			dcc.setTorch(settorchstat);
@@ -720,7 +720,7 @@ public class mainscan : MonoBehaviour
 			pleaseplay=false;
 			qdt.Play();
 			settorchstat=lasttorchstat;
-			pleasesettorchetime=System.Environment.TickCount+500;
+			pleasesettorchtime=System.Environment.TickCount+500;
 			pleasesettorch=true;
 		}
 		
@@ -840,7 +840,7 @@ public class mainscan : MonoBehaviour
 
 		qdt.Play();
 		settorchstat=lasttorchstat;
-		pleasesettorchetime=System.Environment.TickCount+500;
+		pleasesettorchtime=System.Environment.TickCount+500;
 		pleasesettorch=true;
 	}
 

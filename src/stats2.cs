@@ -658,7 +658,7 @@ public class stats2 : MonoBehaviour
 
             if (type.value == 2)
             {
-                //============> GET PYMENT METHOD
+                //============> GET PAYMENT METHOD
 
                 getgpmok = 0;
                 yield return new WaitUntil(() => cloud.getpms(login.loginowner) >= 0);
