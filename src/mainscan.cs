@@ -215,9 +215,7 @@ public class mainscan : MonoBehaviour
 				string cp=code.Substring(12,2);
 				string placenumber=code.Substring(14,2);
 
-				string refidstr="";
-				
-				refidstr=code.Substring(18,8);
+				string refidstr=code.Substring(18,8);
 				string printedstr=code.Substring(26,3);
 
 				int refid=-1;
