@@ -227,11 +227,11 @@ public class mainscan : MonoBehaviour
 
 				int i;
 
-				string refidstr2="(TREF="+refid.ToString()+")";
+				string treftag="(TREF="+refid.ToString()+")";
 
 				for(i=0;i<cloud.p_reserves.Count;i++)
 				{
-					if(cloud.p_reserves[i].origin.IndexOf(refidstr2)>=0)
+					if(cloud.p_reserves[i].origin.IndexOf(treftag)>=0)
 						break;
 				}
 				if(i==cloud.p_reserves.Count)
@@ -272,14 +272,14 @@ public class mainscan : MonoBehaviour
 				
 				if(scannedtab[printed].Length!=0)
 				{
-					string[] scannedtab2=scannedtab[(int)rang].Split('$');
+					string[] scanparts=scannedtab[(int)rang].Split('$');
 					int loginid=-1;
-					int.TryParse(scannedtab2[0],out loginid);
+					int.TryParse(scanparts[0],out loginid);
 					int userpos=cloud.getuserposfromid(loginid);
-					if(scannedtab2.Length>=2 && loginid>=0 && userpos>=0)
+					if(scanparts.Length>=2 && loginid>=0 && userpos>=0)
 					{
 							alreadyscanned.Play();
-							errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scannedtab2[1]);
+							errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scanparts[1]);
 							goto cr2;		
 					}
 					
@@ -364,15 +364,15 @@ public class mainscan : MonoBehaviour
 
 		string[] rtab=cloud.p_reserves[j].refunded.Split(';');
 
-		bool refunded2=false;
+		bool isrefunded=false;
 		if(rtab.Length>rang)
 		{
 			if(rtab[rang]=="1")
-				refunded2=true;
+				isrefunded=true;
 		}
 
 	
-		if(refunded2)
+		if(isrefunded)
 		{
 			refunded.Play();
 			errbox("Ticket remboursé");
@@ -386,14 +386,14 @@ public class mainscan : MonoBehaviour
 		
 		if(stab[(int)rang].Length!=0)
 		{
-			string[] scannedtab2=stab[(int)rang].Split('$');
+			string[] scanparts=stab[(int)rang].Split('$');
 			int loginid=-1;
-			int.TryParse(scannedtab2[0],out loginid);
+			int.TryParse(scanparts[0],out loginid);
 			int userpos=cloud.getuserposfromid(loginid);
-			if(scannedtab2.Length>=2 && loginid>=0 && userpos>=0)
+			if(scanparts.Length>=2 && loginid>=0 && userpos>=0)
 			{
 					alreadyscanned.Play();
-					errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scannedtab2[1]);
+					errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scanparts[1]);
 					goto cr2;		
 			}
 			
@@ -501,14 +501,14 @@ public class mainscan : MonoBehaviour
 		
 		if(scannedtab[printed].Length!=0)
 		{
-			string[] scannedtab2=scannedtab[(int)rang].Split('$');
+			string[] scanparts=scannedtab[(int)rang].Split('$');
 			int loginid=-1;
-			int.TryParse(scannedtab2[0],out loginid);
+			int.TryParse(scanparts[0],out loginid);
 			int userpos=cloud.getuserposfromid(loginid);
-			if(scannedtab2.Length>=2 && loginid>=0 && userpos>=0)
+			if(scanparts.Length>=2 && loginid>=0 && userpos>=0)
 			{
 					alreadyscanned.Play();
-					errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scannedtab2[1]);
+					errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scanparts[1]);
 					goto cr2;		
 			}
 			
@@ -787,7 +787,7 @@ public class mainscan : MonoBehaviour
 		int sumtot=0;
 		int sumscanned=0;
 
-		string[] btab=cloud.p_shows[currentshowpos].prices.Split(';');
+		string[] pricetab=cloud.p_shows[currentshowpos].prices.Split(';');
 
 		for(i=0;i<cloud.p_reserves.Count;i++)
 		{
@@ -801,15 +801,15 @@ public class mainscan : MonoBehaviour
 
 			for( j=0;j<ptab.Length;j++)
 			{	
-				int btabpos=-1;
-				int.TryParse(ttab[j],out btabpos);
+				int pricepos=-1;
+				int.TryParse(ttab[j],out pricepos);
 
-				if(btabpos<0 || btabpos>=btab.Length)
+				if(pricepos<0 || pricepos>=pricetab.Length)
 					continue;
 
-				string[] btab2=btab[btabpos].Split(':');
+				string[] price=pricetab[pricepos].Split(':');
 
-				if(btab2[2]!="0")
+				if(price[2]!="0")
 					continue;
 				
 				if(rtab.Length>j)
@@ -897,8 +897,8 @@ public class mainscan : MonoBehaviour
 
 		sortdd();
 
-		Dropdown.OptionData od2=new Dropdown.OptionData("Choisissez un spectacle...");
-		showdd.options.Insert(0,od2);
+		Dropdown.OptionData chooseod=new Dropdown.OptionData("Choisissez un spectacle...");
+		showdd.options.Insert(0,chooseod);
 		showdd.captionText.text="Choisissez un spectacle...";
 		showdd.value=0;
 	}
