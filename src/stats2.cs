@@ -537,9 +537,9 @@ public class stats2 : MonoBehaviour
                                     results.text += "\n" + padded(cloud.p_shows[showpos].showname, 30);
                                     results.text += " " + padded(cloud.p_shows[showpos].internalid, 20);
                                     string roomname = "";
-                                    int pos2 = cloud.getroomposfromid(cloud.p_shows[showpos].room);
-                                    if (pos2 >= 0)
-                                        roomname = cloud.p_rooms[pos2].name;
+                                    int roompos = cloud.getroomposfromid(cloud.p_shows[showpos].room);
+                                    if (roompos >= 0)
+                                        roomname = cloud.p_rooms[roompos].name;
                                     results.text += " " + padded(roomname, 20);
                                     results.text += " " + padded(cloud.p_shows[showpos].dt.ToString(new System.Globalization.CultureInfo("FR-fr")), 30);
                                     pos = cloud.getuserposfromid(id);
@@ -671,7 +671,7 @@ public class stats2 : MonoBehaviour
                 }
                 else
                 {
-                    double[] _total = new double[cloud.p_pms.Count];
+                    double[] bigtotal = new double[cloud.p_pms.Count];
                     double totaltotal = 0;
                     results.text = showposs.Count + " spectacle(s)\n";
                     for (int i = 0; i < showposs.Count; i++)
@@ -697,7 +697,7 @@ public class stats2 : MonoBehaviour
                                     reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[j].id));
                             }
                             double[] total = new double[cloud.p_pms.Count];
-                            double totaltotal2 = 0;
+                            double showtotal = 0;
                             for (int ii = 0; ii < reserveposs.Count; ii++)
                             {
                                 if (cloud.p_reserves[reserveposs[ii]].origin.Length == 0)
@@ -726,20 +726,20 @@ public class stats2 : MonoBehaviour
                                     Double.TryParse(splits[0].Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out montant);
                                     int paywayid = -1;
                                     int.TryParse(splits[1], out paywayid);
-                                    int i6;
-                                    for (i6 = 0; i6 < cloud.p_pms.Count; i6++)
+                                    int pmpos;
+                                    for (pmpos = 0; pmpos < cloud.p_pms.Count; pmpos++)
                                     {
-                                        if (paywayid == cloud.p_pms[i6].id)
+                                        if (paywayid == cloud.p_pms[pmpos].id)
                                             break;
                                     }
-                                    if (i6 == cloud.p_pms.Count)
+                                    if (pmpos == cloud.p_pms.Count)
                                     {
                                         Debug.LogError("Identifiant de méthode de paiement introuvable");
                                         continue;
                                     }
-                                    total[i6] += montant;
-                                    totaltotal2 += montant;
-                                    _total[i6] += montant;
+                                    total[pmpos] += montant;
+                                    showtotal += montant;
+                                    bigtotal[pmpos] += montant;
                                     totaltotal += montant;
                                 }
                             }
@@ -760,7 +760,7 @@ public class stats2 : MonoBehaviour
                                     }
                                 }
                             }
-                            results.text += "\n\r*** Total: " + totaltotal2.ToString("0.00€");
+                            results.text += "\n\r*** Total: " + showtotal.ToString("0.00€");
                         }
                     }
                     if (showposs.Count > 1)
@@ -768,18 +768,18 @@ public class stats2 : MonoBehaviour
                         results.text += "\n\nTotaux pour l'ensemble des spectacles sélectionnés";
                         for (int ii = 0; ii < cloud.p_pms.Count; ii++)
                         {
-                            if (_total[ii] == 0) continue;
+                            if (bigtotal[ii] == 0) continue;
                             if (cloud.p_pms[ii].fixedvalue == 0)
-                                results.text += "\r\n" + cloud.p_pms[ii].title + " " + _total[ii].ToString("0.00€");
+                                results.text += "\r\n" + cloud.p_pms[ii].title + " " + bigtotal[ii].ToString("0.00€");
                             else
                             {
-                                int nb = (int)(_total[ii] / cloud.p_pms[ii].fixedvalue);
-                                if (nb == (_total[ii] / cloud.p_pms[ii].fixedvalue))
-                                    results.text += "\r\n" + cloud.p_pms[ii].title + " " + nb + "x" + cloud.p_pms[ii].fixedvalue.ToString("0.00") + "=" + _total[ii].ToString("0.00€");
+                                int nb = (int)(bigtotal[ii] / cloud.p_pms[ii].fixedvalue);
+                                if (nb == (bigtotal[ii] / cloud.p_pms[ii].fixedvalue))
+                                    results.text += "\r\n" + cloud.p_pms[ii].title + " " + nb + "x" + cloud.p_pms[ii].fixedvalue.ToString("0.00") + "=" + bigtotal[ii].ToString("0.00€");
                                 else
                                 {
                                     results.text += "\n\n<color=red>montant anormal pour ce moyen de paiement";
-                                    results.text += "\r\n" + cloud.p_pms[ii].title + " " + _total[ii].ToString("0.00€") + "</color>";
+                                    results.text += "\r\n" + cloud.p_pms[ii].title + " " + bigtotal[ii].ToString("0.00€") + "</color>";
                                 }
                             }
                         }
@@ -819,14 +819,14 @@ public class stats2 : MonoBehaviour
 
                         for (int ii = 0; ii < _ttva.Count; ii++)
                         {
-                            int pos10 = _bigtotalttva.IndexOf(_ttva[ii]);
-                            if (pos10 < 0)
+                            int ratepos = _bigtotalttva.IndexOf(_ttva[ii]);
+                            if (ratepos < 0)
                             {
                                 _bigtotalttva.Add(_ttva[ii]);
                                 _bigtotaltva.Add(tva[ii]);
                             }
                             else
-                                _bigtotaltva[pos10] += tva[ii];
+                                _bigtotaltva[ratepos] += tva[ii];
                         }
                         bigtotaldroitsdauteur += retmontantdroitdauteur;
                         bigtotalastpcnv += retmontantastpcnv;
@@ -981,18 +981,18 @@ public class stats2 : MonoBehaviour
                     pos = cloud.getroomposfromid(cloud.p_shows[showpos].room);
                     if (pos >= 0)
                     {
-                        string _lieux = cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
-                        if (!lieux.Contains(_lieux))
+                        string lieu = cloud.p_rooms[pos].name + " " + cloud.p_rooms[pos].postaladdress;
+                        if (!lieux.Contains(lieu))
                         {
-                            lieux.Add(_lieux);
-                            contratpdf.LISTELIEUXREPRESENTATION += "\r\n"+_lieux;
+                            lieux.Add(lieu);
+                            contratpdf.LISTELIEUXREPRESENTATION += "\r\n"+lieu;
                         }
                     }
-                    string _spectacles = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
-                    if (!spectacles.Contains(_spectacles))
+                    string spectacle = "- " + cloud.p_shows[showpos].showname + "  (n° d’objet :" + cloud.p_shows[showpos].internalid + ")";
+                    if (!spectacles.Contains(spectacle))
                     {
-                        spectacles.Add(_spectacles);
-                        contratpdf.LISTENOMSPECTACLESAVECNUMEROOBJETS += "\r\n" + _spectacles;
+                        spectacles.Add(spectacle);
+                        contratpdf.LISTENOMSPECTACLESAVECNUMEROOBJETS += "\r\n" + spectacle;
                     }
                     if (mind > cloud.p_shows[showpos].dt) mind = cloud.p_shows[showpos].dt;
                     if (maxd < cloud.p_shows[showpos].dt) maxd = cloud.p_shows[showpos].dt;
@@ -1119,18 +1119,18 @@ public class stats2 : MonoBehaviour
         {
             if (ticketsold[p] == 0) continue;
             totstr += "\n" + ticketsold[p] + " Ticket(s) " + ticketlabels[p] + " " + ticketprices[p] + "€ Tva " + tickettaxes[p] + "%";
-            for(int p0=0;p0<ttvas.Count;p0++)
+            for(int t=0;t<ttvas.Count;t++)
             {
-                if(ttvas[p0]==tickettaxes[p])
+                if(ttvas[t]==tickettaxes[p])
                 {
-                    amontanttotalttc[p0]+=ticketprices[p]*ticketsold[p];
+                    amontanttotalttc[t]+=ticketprices[p]*ticketsold[p];
                 }
             }
         }
-        for(int p0=0;p0<ttvas.Count;p0++)
+        for(int t=0;t<ttvas.Count;t++)
         {
-            double ht = amontanttotalttc[p0] / (1 + ttvas[p0] / 100);
-            amontanttva[p0] = amontanttotalttc[p0] - ht;
+            double ht = amontanttotalttc[t] / (1 + ttvas[t] / 100);
+            amontanttva[t] = amontanttotalttc[t] - ht;
         }
 
         if(nortf==false)
@@ -1162,16 +1162,16 @@ public class stats2 : MonoBehaviour
             tothtl += ht;
             tottva += amontanttva[i];
             totstr += "\nTva à " + ttvas[i].ToString("0.00") + "% HT:" + ht.ToString("0.00") + " TVA:" + amontanttva[i].ToString("0.00") + "€ TTC:" + amontanttotalttc[i].ToString("0.00") + "€";
-            int x4 = 0;
-            for (; x4 < _ttva.Count; x4++)
-                if (_ttva[x4] == ttvas[i]) break;
-            if (x4 == _ttva.Count)
+            int ratepos = 0;
+            for (; ratepos < _ttva.Count; ratepos++)
+                if (_ttva[ratepos] == ttvas[i]) break;
+            if (ratepos == _ttva.Count)
             {
                 _ttva.Add(0);
                 tva.Add(0);
             }
-            _ttva[x4] = ttvas[i];
-            tva[x4] += amontanttva[i];
+            _ttva[ratepos] = ttvas[i];
+            tva[ratepos] += amontanttva[i];
         }
         if(nortf==false)
             totstr += "</color>";
