@@ -289,7 +289,7 @@ public class mainscan : MonoBehaviour
 					goto cr2;
 
 				}
-				scannedtab[(int)rang]=(login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr")));
+				scannedtab[(int)rang]=login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr"));
 
 				cloud.OnError5+=onscanerr;
 				cloud.OnSuccess5+=onscanok;
@@ -402,7 +402,7 @@ public class mainscan : MonoBehaviour
 
 			goto cr2;
 		}
-		stab[(int)rang]=(login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr")));
+		stab[(int)rang]=login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr"));
 
 		cloud.OnError5+=onscanerr;
 		cloud.OnSuccess5+=onscanok;
@@ -518,7 +518,7 @@ public class mainscan : MonoBehaviour
 			goto cr2;
 
 		}
-		scannedtab[(int)rang]=(login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr")));
+		scannedtab[(int)rang]=login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr"));
 
 		cloud.OnError5+=onscanerr;
 		cloud.OnSuccess5+=onscanok;
