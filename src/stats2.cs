@@ -176,7 +176,7 @@ public class stats2 : MonoBehaviour
         {
             try
             {
-                startdate = DateTime.Parse((startdatefilter.text), new System.Globalization.CultureInfo("fr-FR"));
+                startdate = DateTime.Parse(startdatefilter.text, new System.Globalization.CultureInfo("fr-FR"));
             }
             catch (Exception)
             {
@@ -187,7 +187,7 @@ public class stats2 : MonoBehaviour
         {
             try
             {
-                enddate = DateTime.Parse((enddatefilter.text), new System.Globalization.CultureInfo("fr-FR"));
+                enddate = DateTime.Parse(enddatefilter.text, new System.Globalization.CultureInfo("fr-FR"));
             }
             catch (Exception)
             {
@@ -291,8 +291,8 @@ public class stats2 : MonoBehaviour
         double bigtotaldroitsdauteur = 0;
         double bigtotalastpcnv = 0;
         int bigtotalnbplaces = 0;
-        List<double> _bigtotalttva = new List<double>();
-        List<double> _bigtotaltva = new List<double>();
+        List<double> bigtotalttvas = new List<double>();
+        List<double> bigtotaltvas = new List<double>();
         int bigtotalnbrepas = 0;
         int bigtotalnbboissons = 0;
         double bigtotalrepasht = 0;
@@ -819,14 +819,14 @@ public class stats2 : MonoBehaviour
 
                         for (int ii = 0; ii < _ttva.Count; ii++)
                         {
-                            int ratepos = _bigtotalttva.IndexOf(_ttva[ii]);
+                            int ratepos = bigtotalttvas.IndexOf(_ttva[ii]);
                             if (ratepos < 0)
                             {
-                                _bigtotalttva.Add(_ttva[ii]);
-                                _bigtotaltva.Add(tva[ii]);
+                                bigtotalttvas.Add(_ttva[ii]);
+                                bigtotaltvas.Add(tva[ii]);
                             }
                             else
-                                _bigtotaltva[ratepos] += tva[ii];
+                                bigtotaltvas[ratepos] += tva[ii];
                         }
                         bigtotaldroitsdauteur += retmontantdroitdauteur;
                         bigtotalastpcnv += retmontantastpcnv;
@@ -866,7 +866,7 @@ public class stats2 : MonoBehaviour
                 {
                     if (type.value != 10 && type.value != 11)
                     {
-                        results.text += "\n<color=black>Moyenne ca HT par spectacle: " + ((bigtotalht / showposs.Count).ToString("0.00")) + "€</color>";
+                        results.text += "\n<color=black>Moyenne ca HT par spectacle: " + (bigtotalht / showposs.Count).ToString("0.00") + "€</color>";
                     }
                     if(type.value != 10)
                         results.text += "\n<color=black>Total global HT: " + bigtotalht.ToString("0.00") + "€</color>";
@@ -902,12 +902,12 @@ public class stats2 : MonoBehaviour
                         results.text += "\n<color=black>Total global ASTP/CNV /2 : " + (bigtotalastpcnv / 2).ToString("0.00") + "€</color>";
                     }
                 }
-                if (_bigtotalttva.Count > 0)
+                if (bigtotalttvas.Count > 0)
                 {
-                    for (int ii = 0; ii < _bigtotalttva.Count; ii++)
+                    for (int ii = 0; ii < bigtotalttvas.Count; ii++)
                     {
                         if (type.value != 10 && type.value != 11)
-                            results.text += "\nTotal global tva à " + _bigtotalttva[ii].ToString("0.00") + "% " + _bigtotaltva[ii].ToString("0.00") + "€";
+                            results.text += "\nTotal global tva à " + bigtotalttvas[ii].ToString("0.00") + "% " + bigtotaltvas[ii].ToString("0.00") + "€";
                     }
                 }
                 if(type.value==1 || type.value == 12)
@@ -941,7 +941,7 @@ public class stats2 : MonoBehaviour
                 List<string> lieux = new List<string>();
                 lieux.Add(contratpdf.LISTELIEUXREPRESENTATION);
 
-                for (int k = 0; k < (contrats[i].showids.Count) - 1; k++)
+                for (int k = 0; k < contrats[i].showids.Count - 1; k++)
                 {
                     int pos1 = cloud.getshowposfromid(contrats[i].showids[k]);
                     int pos2 = cloud.getshowposfromid(contrats[i].showids[k + 1]);
@@ -971,10 +971,10 @@ public class stats2 : MonoBehaviour
                     {
                         if (contratpdf.LISTESEMAINESAVECHEURES.Length > 0)
                             contratpdf.LISTESEMAINESAVECHEURES += "\r\n";
-                        contratpdf.LISTESEMAINESAVECHEURES += "Semaine du " + startweek.ToLongDateString() + " au " + (startweek + new TimeSpan(6, 0, 0, 0)).ToLongDateString() + " : " + (totalheures.ToString()) + " heures";
+                        contratpdf.LISTESEMAINESAVECHEURES += "Semaine du " + startweek.ToLongDateString() + " au " + (startweek + new TimeSpan(6, 0, 0, 0)).ToLongDateString() + " : " + totalheures.ToString() + " heures";
                     }
                     startweek += new TimeSpan(7, 0, 0, 0);
-                }while (startweek < cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[(contrats[i].showids.Count)-1])].dt);
+                }while (startweek < cloud.p_shows[cloud.getshowposfromid(contrats[i].showids[contrats[i].showids.Count-1])].dt);
                 for (int j=1;j<contrats[i].showids.Count;j++)
                 {
                     showpos = cloud.getshowposfromid(contrats[i].showids[j]);
@@ -1207,12 +1207,12 @@ public class stats2 : MonoBehaviour
             afacturerpartage50 = tothtc;
             if (frais > 0)
             {
-                totstr += "\nPour info, si partage (50%): " + (tothtc).ToString("0.00") + "€ +" + frais.ToString("0.00") +"€ (frais) = " + (tothtc+frais).ToString("0.00") + "€";
+                totstr += "\nPour info, si partage (50%): " + tothtc.ToString("0.00") + "€ +" + frais.ToString("0.00") +"€ (frais) = " + (tothtc+frais).ToString("0.00") + "€";
                 afacturerpartage50 = tothtc + frais;
             }
             else
             {
-                totstr += "\nPour info, si partage (50%): " + (tothtc).ToString("0.00") + "€";
+                totstr += "\nPour info, si partage (50%): " + tothtc.ToString("0.00") + "€";
                 afacturerpartage50 = tothtc;
             }
         }
