@@ -369,10 +369,10 @@ public class stats2 : MonoBehaviour
                 double afacturerpartage50 = 0;
                 double retmontantdroitdauteur;
                 double retmontantastpcnv;
-                List<double> _ttva = new();
+                List<double> ttva = new();
                 List<double> tva = new();
                 if (reserves.Count > 0)
-                    showstatforthesereservesposs(ref _ttva, ref tva, out totaltva, out totalttc, out afacturerpartage50, out totalht, reserves, ref totalnbs, ref totalamounts,catandcaps, out retmontantdroitdauteur, out retmontantastpcnv);
+                    showstatforthesereservesposs(ref ttva, ref tva, out totaltva, out totalttc, out afacturerpartage50, out totalht, reserves, ref totalnbs, ref totalamounts,catandcaps, out retmontantdroitdauteur, out retmontantastpcnv);
                 amount += totalttc;
                 nb += (int)totalnbs[0];
                 bigtotalttc += amount;
@@ -811,18 +811,18 @@ public class stats2 : MonoBehaviour
                             if (cloud.p_shows[showposs[i]].id == cloud.p_reserves[j].showid)
                                 reserveposs.Add(cloud.getreserveposfromid(cloud.p_reserves[j].id));
                         }
-                        List<double> _ttva = new();
+                        List<double> ttva = new();
                         List<double> tva = new();
-                        string r = showstatforthesereservesposs(ref _ttva, ref tva, out double totaltva, out double totalttc, out double afacturerpartage50, out double totalht, reserveposs, ref totalnbs, ref totalamounts, catandcaps, out double retmontantdroitdauteur, out double retmontantastpcnv, false, cloud.p_shows[showposs[i]].dauteur, 0, type.value==5 || type.value == 6 || type.value == 13 || type.value == 14 || type.value==10|| type.value==11, cloud.p_shows[showposs[i]].frais, cloud.p_shows[showposs[i]].astpcnv);
+                        string r = showstatforthesereservesposs(ref ttva, ref tva, out double totaltva, out double totalttc, out double afacturerpartage50, out double totalht, reserveposs, ref totalnbs, ref totalamounts, catandcaps, out double retmontantdroitdauteur, out double retmontantastpcnv, false, cloud.p_shows[showposs[i]].dauteur, 0, type.value==5 || type.value == 6 || type.value == 13 || type.value == 14 || type.value==10|| type.value==11, cloud.p_shows[showposs[i]].frais, cloud.p_shows[showposs[i]].astpcnv);
                         if(type.value!=10 && type.value!=11 && type.value!=12 && type.value!=13 && type.value!=14)
                             results.text += r;
 
-                        for (int ii = 0; ii < _ttva.Count; ii++)
+                        for (int ii = 0; ii < ttva.Count; ii++)
                         {
-                            int ratepos = bigtotalttvas.IndexOf(_ttva[ii]);
+                            int ratepos = bigtotalttvas.IndexOf(ttva[ii]);
                             if (ratepos < 0)
                             {
-                                bigtotalttvas.Add(_ttva[ii]);
+                                bigtotalttvas.Add(ttva[ii]);
                                 bigtotaltvas.Add(tva[ii]);
                             }
                             else
@@ -943,16 +943,16 @@ public class stats2 : MonoBehaviour
 
                 for (int k = 0; k < contrats[i].showids.Count - 1; k++)
                 {
-                    int pos1 = cloud.getshowposfromid(contrats[i].showids[k]);
-                    int pos2 = cloud.getshowposfromid(contrats[i].showids[k + 1]);
-                    if (cloud.p_shows[pos1].dt > cloud.p_shows[pos2].dt)
+                    int curpos = cloud.getshowposfromid(contrats[i].showids[k]);
+                    int nextpos = cloud.getshowposfromid(contrats[i].showids[k + 1]);
+                    if (cloud.p_shows[curpos].dt > cloud.p_shows[nextpos].dt)
                     {
-                        int temp = contrats[i].showids[k];
+                        int showid = contrats[i].showids[k];
                         contrats[i].showids[k] = contrats[i].showids[k + 1];
-                        contrats[i].showids[k + 1] = temp;
-                        double temp2 = contrats[i].heurespershows[k];
+                        contrats[i].showids[k + 1] = showid;
+                        double heures = contrats[i].heurespershows[k];
                         contrats[i].heurespershows[k] = contrats[i].heurespershows[k + 1];
-                        contrats[i].heurespershows[k + 1] = temp2;
+                        contrats[i].heurespershows[k + 1] = heures;
                     }
                 }
                 contratpdf.LISTESEMAINESAVECHEURES = "";
@@ -1010,16 +1010,16 @@ public class stats2 : MonoBehaviour
                 if(cloud.p_users[userpos].lieunaissance.Length==0) results.text += "\n<color=red>" + cloud.p_users[userpos].firstname + " " + cloud.p_users[userpos].lastname + ": Lieu de naissance non documenté</color>";
                 if(cloud.p_users[userpos].postaladd.Length==0) results.text += "\n<color=red>" + cloud.p_users[userpos].firstname + " " + cloud.p_users[userpos].lastname + ": Adresse postale non documentée</color>";
 
-                string js = JsonUtility.ToJson(cloud.p_users[userpos]);
+                string peoplejson = JsonUtility.ToJson(cloud.p_users[userpos]);
                 string peoplefile = System.IO.Path.GetTempFileName();
-                StreamWriter sw1 = new StreamWriter(peoplefile, true);
-                sw1.WriteLine(js);
-                sw1.Close();
-                string js1 = JsonUtility.ToJson(contratpdf);
+                StreamWriter peoplewriter = new StreamWriter(peoplefile, true);
+                peoplewriter.WriteLine(peoplejson);
+                peoplewriter.Close();
+                string contratjson = JsonUtility.ToJson(contratpdf);
                 string contratfile = System.IO.Path.GetTempFileName();
-                StreamWriter sw2 = new StreamWriter(contratfile, true);
-                sw2.WriteLine(js1);
-                sw2.Close();
+                StreamWriter contratwriter = new StreamWriter(contratfile, true);
+                contratwriter.WriteLine(contratjson);
+                contratwriter.Close();
 
                 string exe = Application.streamingAssetsPath + "\\Release\\net8.0\\pdf.exe";
                 string template = "";
@@ -1034,7 +1034,7 @@ public class stats2 : MonoBehaviour
         inrefresh = false;
     }
 
-    public string showstatforthesereservesposs(ref List<double> _ttva, ref List<double> tva,out double totaltva, out double totalttc, out double afacturerpartage50, out double totalht, List<int> reserveposs, ref List<uint> totalnbs, ref List<double> totalamounts, string[] catandcaps, out double retmontantdroitdauteur, out double retmontantastpcnv, bool nortf = false, double droits=0, double prcdu = 0, bool onlyplace=false,double frais=0,double astpcnv=0)
+    public string showstatforthesereservesposs(ref List<double> ttva, ref List<double> tva,out double totaltva, out double totalttc, out double afacturerpartage50, out double totalht, List<int> reserveposs, ref List<uint> totalnbs, ref List<double> totalamounts, string[] catandcaps, out double retmontantdroitdauteur, out double retmontantastpcnv, bool nortf = false, double droits=0, double prcdu = 0, bool onlyplace=false,double frais=0,double astpcnv=0)
     {
         string totstr = "";
         List<string> ticketlabels = new List<string>();
@@ -1163,14 +1163,14 @@ public class stats2 : MonoBehaviour
             tottva += amontanttva[i];
             totstr += "\nTva à " + ttvas[i].ToString("0.00") + "% HT:" + ht.ToString("0.00") + " TVA:" + amontanttva[i].ToString("0.00") + "€ TTC:" + amontanttotalttc[i].ToString("0.00") + "€";
             int ratepos = 0;
-            for (; ratepos < _ttva.Count; ratepos++)
-                if (_ttva[ratepos] == ttvas[i]) break;
-            if (ratepos == _ttva.Count)
+            for (; ratepos < ttva.Count; ratepos++)
+                if (ttva[ratepos] == ttvas[i]) break;
+            if (ratepos == ttva.Count)
             {
-                _ttva.Add(0);
+                ttva.Add(0);
                 tva.Add(0);
             }
-            _ttva[ratepos] = ttvas[i];
+            ttva[ratepos] = ttvas[i];
             tva[ratepos] += amontanttva[i];
         }
         if(nortf==false)
