@@ -238,7 +238,7 @@ public class mainscan : MonoBehaviour
 				{
 					badshow.Play();
 					errbox("Réservation introuvable pour le spectacle sélectionné");
-					goto cr2;
+					goto done;
 				}	
 				resid=(UInt32)cloud.p_reserves[i].id;
 						
@@ -247,7 +247,7 @@ public class mainscan : MonoBehaviour
 				{
 					ohno.Play();
 					errbox("Numéro d'indice invalide pour cette réservation");
-					goto cr2;			
+					goto done;			
 				}
 
 				string[] refundedtab=cloud.p_reserves[i].refunded.Split(';');
@@ -263,7 +263,7 @@ public class mainscan : MonoBehaviour
 				{
 					this.refunded.Play();
 					errbox("Ticket remboursé");
-					goto cr2;	
+					goto done;	
 				}
 
 				List<string> scannedtab=cloud.p_reserves[i].scanned.Split(';').ToList();
@@ -280,13 +280,13 @@ public class mainscan : MonoBehaviour
 					{
 							alreadyscanned.Play();
 							errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scanparts[1]);
-							goto cr2;		
+							goto done;		
 					}
 					
 					alreadyscanned.Play();
 					errbox("Ticket valide pour ce spectacle mais déjà scanné");
 
-					goto cr2;
+					goto done;
 
 				}
 				scannedtab[(int)rang]=login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr"));
@@ -301,39 +301,39 @@ public class mainscan : MonoBehaviour
 					cloud.OnError5-=onscanerr;
 					cloud.OnSuccess5-=onscanok;
 				}
-				goto cr2;
+				goto done;
 			}
 			ohno.Play();
 			errbox("Erreur à la lecture du code");
-			goto cr2;
+			goto done;
 		}
 		
 		if(outmsg.Length<=3 || outmsg.Substring(0,3)!="BT2")
 		{
 			ohno.Play();
 			errbox("Code lu incohérent");
-			goto cr2;
+			goto done;
 		}
 		string[] tab=outmsg.Substring(3).Split('.');
 		if(tab.Length!=2)
 		{
 			ohno.Play();
 			errbox("Code lu invalide");
-			goto cr2;
+			goto done;
 		}
 		
 		if(!UInt32.TryParse(tab[0],out resid))
 		{
 			ohno.Play();
 			errbox("Numéro de réservation invalide");
-			goto cr2;
+			goto done;
 		}
 
 		if(!UInt32.TryParse(tab[1],out rang) || rang<1)
 		{
 			ohno.Play();
 			errbox("Numéro d'indice de la réservation invalide");
-			goto cr2;
+			goto done;
 		}
 		rang--;
 
@@ -348,7 +348,7 @@ public class mainscan : MonoBehaviour
 		{
 			badshow.Play();
 			errbox("Réservation introuvable pour le spectacle sélectionné");
-			goto cr2;
+			goto done;
 		}	
 						
 		string[] ptab=cloud.p_reserves[j].printed.Split(';');
@@ -356,7 +356,7 @@ public class mainscan : MonoBehaviour
 		{
 			ohno.Play();
 			errbox("Numéro d'indice invalide pour cette réservation");
-			goto cr2;			
+			goto done;			
 		}
 
 
@@ -376,7 +376,7 @@ public class mainscan : MonoBehaviour
 		{
 			refunded.Play();
 			errbox("Ticket remboursé");
-			goto cr2;	
+			goto done;	
 		}
 
 
@@ -394,13 +394,13 @@ public class mainscan : MonoBehaviour
 			{
 					alreadyscanned.Play();
 					errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scanparts[1]);
-					goto cr2;		
+					goto done;		
 			}
 			
 			alreadyscanned.Play();
 			errbox("Ticket valide pour ce spectacle mais déjà scanné");
 
-			goto cr2;
+			goto done;
 		}
 		stab[(int)rang]=login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr"));
 
@@ -416,7 +416,7 @@ public class mainscan : MonoBehaviour
 
 		}
 
-	cr2:
+	done:
 		qdt.Stop();
 		pleaseplay=true;
 		pleaseplaytime=System.Environment.TickCount+1000;
@@ -456,7 +456,7 @@ public class mainscan : MonoBehaviour
 		{
 			badshow.Play();
 			errbox("Réservation introuvable pour le spectacle sélectionné");
-			goto cr2;
+			goto done;
 		}	
 
 		int printed=0;
@@ -476,7 +476,7 @@ public class mainscan : MonoBehaviour
 		{
 			ohno.Play();
 			errbox("Numéro d'indice invalide pour cette réservation");
-			goto cr2;			
+			goto done;			
 		}
 
 		string[] refundedtab=cloud.p_reserves[i].refunded.Split(';');
@@ -492,7 +492,7 @@ public class mainscan : MonoBehaviour
 		{
 			this.refunded.Play();
 			errbox("Ticket remboursé");
-			goto cr2;	
+			goto done;	
 		}
 
 		List<string> scannedtab=cloud.p_reserves[i].scanned.Split(';').ToList();
@@ -509,13 +509,13 @@ public class mainscan : MonoBehaviour
 			{
 					alreadyscanned.Play();
 					errbox("Ticket valide pour ce spectacle mais déjà scanné par "+cloud.p_users[userpos].email+" le "+scanparts[1]);
-					goto cr2;		
+					goto done;		
 			}
 			
 			alreadyscanned.Play();
 			errbox("Ticket valide pour ce spectacle mais déjà scanné");
 
-			goto cr2;
+			goto done;
 
 		}
 		scannedtab[(int)rang]=login.loginid.ToString()+"$"+DateTime.Now.ToString(new CultureInfo("FR-fr"));
@@ -532,7 +532,7 @@ public class mainscan : MonoBehaviour
 		}
 
 
-	cr2:
+	done:
 		qdt.Stop();
 		pleaseplay=true;
 		pleaseplaytime=System.Environment.TickCount+1000;
@@ -624,7 +624,7 @@ public class mainscan : MonoBehaviour
 			fromscannerlist.SetActive(true);
 
 			if(dlg.dlgresult == -1)
-				goto cr1;
+				goto afterscanner;
 			
 			qdt.Stop();
 
@@ -702,7 +702,7 @@ public class mainscan : MonoBehaviour
 			}
 		}
 		
-	cr1:
+	afterscanner:
 
 		if(pleasesettorch && pleasesettorchtime<System.Environment.TickCount)
 		{
