@@ -208,13 +208,6 @@ public class mainscan : MonoBehaviour
 				 || code.Substring(0,2)=="PR"
 				 || code.Substring(0,2)=="PO"))
 			{
-				string cv=code.Substring(2,2);
-				string id=code.Substring(4,4);
-				string number=code.Substring(8,2);
-				string cd=code.Substring(10,2);
-				string cp=code.Substring(12,2);
-				string placenumber=code.Substring(14,2);
-
 				string refidstr=code.Substring(18,8);
 				string printedstr=code.Substring(26,3);
 
