@@ -316,12 +316,12 @@ public class stats2 : MonoBehaviour
                         showidsclause += ",";
                     showidsclause+= cloud.p_shows[i].id;
                 }
-                    if(showids.Count == 0)
-                    {
-                        results.text += "\nAucun résultat!";
-                        inrefresh = false;
-                        yield break;
-                    }
+                if(showids.Count == 0)
+                {
+                    results.text += "\nAucun résultat!";
+                    inrefresh = false;
+                    yield break;
+                }
                 showidsclause+=")";
             }
             
@@ -462,7 +462,6 @@ public class stats2 : MonoBehaviour
             if (type.value == 4 || type.value == 8 || type.value == 9)
             {
                 List<int> peopleids = new List<int>();
-                List<int> peopleidss = new List<int>();
                 for (int i = 0; i < showposs.Count; i++)
                 {
                     int showpos = showposs[i];
