@@ -143,7 +143,7 @@ public class pcloud : MonoBehaviour
 	// les réponses sont remises sur le thread principal, dans une frame postérieure à la requête
 	void Update()
 	{
-		for(int channel=0;channel<3;channel++)
+		for(int channel=0;channel<requests.Length;channel++)
 		{
 			Task<(bool,string)> t=requests[channel];
 			if(t==null || !t.IsCompleted || requestframes[channel]>=Time.frameCount)

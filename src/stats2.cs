@@ -44,7 +44,7 @@ public class stats2 : MonoBehaviour
     int getroomsok = 0;
     int getpeoplesok = 0;
     int getscok = 0;
-    int getgpmok = 0;
+    int getpmok = 0;
     int gettok = 0;
     public GameObject suivicaisse;
     public GameObject validatecaisse;
@@ -118,7 +118,7 @@ public class stats2 : MonoBehaviour
         cloud.parsepms(s);
         cloud.OnSuccess -= ongpmok;
         cloud.OnError -= ongpmerr;
-        getgpmok = 1;
+        getpmok = 1;
     }
 
     public void ongpmerr(string s)
@@ -126,7 +126,7 @@ public class stats2 : MonoBehaviour
         Debug.LogError("ongpmerr:" + s);
         cloud.OnSuccess -= ongpmok;
         cloud.OnError -= ongpmerr;
-        getgpmok = -1;
+        getpmok = -1;
     }
     public void ongpok(string s)
     {
@@ -659,12 +659,12 @@ public class stats2 : MonoBehaviour
             {
                 //============> GET PAYMENT METHOD
 
-                getgpmok = 0;
+                getpmok = 0;
                 yield return new WaitUntil(() => cloud.getpms(login.loginowner) >= 0);
                 cloud.OnSuccess += ongpmok;
                 cloud.OnError += ongpmerr;
-                yield return new WaitUntil(() => getgpmok != 0);
-                if (getgpmok < 0)
+                yield return new WaitUntil(() => getpmok != 0);
+                if (getpmok < 0)
                 {
                     Debug.LogError("Erreur à la récupération de la liste des méthodes de paiement");
                 }
