@@ -33,7 +33,7 @@ public class scantests
     }
 
     [Fact]
-    public void a_opening_lists_the_current_shows_by_date_with_their_room()
+    public void opening_lists_the_current_shows_by_date_with_their_room()
     {
         using host h = open(0);
         string[] options = h.scan.showdd.options.Select(o => o.text).ToArray();
@@ -46,14 +46,14 @@ public class scantests
     }
 
     [Fact]
-    public void b_choosing_a_show_shows_its_printed_places_scanned()
+    public void choosing_a_show_shows_its_printed_places_scanned()
     {
         using host h = open();
         Assert.Equal("1/12 scannés (8.33%)", h.scan.stats.text);
     }
 
     [Fact]
-    public void c_a_ticket_code_is_accepted_and_marked_scanned_once()
+    public void a_ticket_code_is_accepted_and_marked_scanned_once()
     {
         using host h = open();
         Assert.Equal("son: yes\n", read(h, helpers.code(1, 1)));
@@ -70,7 +70,7 @@ public class scantests
     }
 
     [Fact]
-    public void c_refusals_have_their_own_message_and_sound()
+    public void refusals_have_their_own_message_and_sound()
     {
         using host h = open();
         (string code, string sound, string message)[] cases =
@@ -93,7 +93,7 @@ public class scantests
     }
 
     [Fact]
-    public void d_a_pp_code_finds_its_reservation_by_tref()
+    public void a_pp_code_finds_its_reservation_by_tref()
     {
         using host h = open();
         Assert.Equal("son: yes\n", read(h, "PP000000000000000012345678001"));
@@ -102,7 +102,7 @@ public class scantests
     }
 
     [Fact]
-    public void e_the_external_scanner_reads_bar_codes_and_mixed_up_qr_codes()
+    public void the_external_scanner_reads_bar_codes_and_mixed_up_qr_codes()
     {
         using host h = open();
         h.scan.useexternalscanner.isOn = true;
@@ -123,7 +123,7 @@ public class scantests
     }
 
     [Fact]
-    public void f_a_scan_elsewhere_reloads_the_reservations_without_the_wait_panel()
+    public void a_scan_elsewhere_reloads_the_reservations_without_the_wait_panel()
     {
         using host h = open();
         string when = DateTime.Now.ToString(new System.Globalization.CultureInfo("fr-FR"));
@@ -141,7 +141,7 @@ public class scantests
     }
 
     [Fact]
-    public void g_owner_torch_and_back()
+    public void owner_torch_and_back()
     {
         using host h = open();
         h.scan.ontorchchange(true);
